@@ -326,6 +326,24 @@ namespace com.velsatro.soft.custom
 		}
 
 		/// <summary>
+		/// pic_MouseDown
+		/// </summary>
+		private void pic_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			// 押した位置を記録
+			mouseDownPoint = new Point(e.X, e.Y);
+			mouseIsDown = true;
+		}
+
+		/// <summary>
+		/// pic_MouseUp
+		/// </summary>
+		private void pic_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			mouseIsDown = false;
+		}
+
+		/// <summary>
 		/// pic_MouseMove
 		/// </summary>
 		private void pic_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
