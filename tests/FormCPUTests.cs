@@ -100,9 +100,10 @@ public class FormCPUTests : IDisposable
 		g.DrawString("PF:2048MB", font, new SolidBrush(Color.FromArgb(-16711681)), 0, 15);
 		g.DrawString("FR:1000MB", font, new SolidBrush(Color.FromArgb(-65281)), 0, 30);
 		// 7% の棒は y=47 から下だけ
+		Bitmap drawn = Chart();
 		for(int y = 0; y < 47; y++){
 			for(int x = 0; x < 76; x++){
-				Assert.Equal(expected.GetPixel(x, y), Chart().GetPixel(x, y));
+				Assert.Equal(expected.GetPixel(x, y), drawn.GetPixel(x, y));
 			}
 		}
 
