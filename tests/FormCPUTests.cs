@@ -110,6 +110,8 @@ public class FormCPUTests : IDisposable
 		for(int i = 0; i < 76; i++){
 			Call(form, "drawChart", 40, 1L, 1);
 		}
+		// 差し替えた前の画像は解放済み
+		Assert.Throws<ArgumentException>(() => drawn.Width);
 		Assert.Equal(76, ((ArrayList)Get(form, "chartAl")).Count);
 		Assert.Equal(-16744448, Chart().GetPixel(75, 30).ToArgb());
 		Assert.Equal(Color.Black.ToArgb(), Chart().GetPixel(75, 29).ToArgb());

@@ -242,11 +242,15 @@ namespace com.velsatro.soft.custom
 			skin = formOption.getSkin();
 			skinFile = formOption.getSkinFile();
 
-			// スキンイメージをセット
+			// スキンイメージをセット (前の画像は差し替えてから解放する)
+			Image oldSkin = BackgroundImage;
 			if(skin){
 				BackgroundImage = Image.FromFile(skinFile);
 			}else{
 				BackgroundImage = null;
+			}
+			if(oldSkin != null){
+				oldSkin.Dispose();
 			}
 		}
 
@@ -271,7 +275,9 @@ namespace com.velsatro.soft.custom
 			bitmap = new Bitmap(yoko,tate);
 			// グラフィックオブジェクト作成
 			Graphics g = Graphics.FromImage(bitmap);
-			g.FillRectangle(new SolidBrush(backColor),0,0,bitmap.Width,bitmap.Height);
+			SolidBrush backBrush = new SolidBrush(backColor);
+			g.FillRectangle(backBrush,0,0,bitmap.Width,bitmap.Height);
+			backBrush.Dispose();
 
 			// ペンの作成
 			Pen pen = new Pen(barColor ,1.0f);
@@ -287,6 +293,7 @@ namespace com.velsatro.soft.custom
 				g.DrawLine(pen, point, point2);
 				xpoint = xpoint + 1;
 			}
+			pen.Dispose();
 
 			// CPU値の表示
 			Font font = new Font("Verdana", 10);
@@ -303,6 +310,7 @@ namespace com.velsatro.soft.custom
 			g.DrawString(value, font,brush,point3);
 
 			// PF値の表示
+			brush.Dispose();
 			brush = new SolidBrush(pfColor);
 			value = "PF:" + mem1Value.ToString() + "MB";
 			point3 = new PointF(0,15);
@@ -311,18 +319,27 @@ namespace com.velsatro.soft.custom
 			g.DrawString(value, font,brush,point3);
 
 			// FR値の表示
+			brush.Dispose();
 			brush = new SolidBrush(frColor);
 			value = "FR:" + mem2Value.ToString() + "MB";
 			point3 = new PointF(0,30);
 
 			// 描画
 			g.DrawString(value, font,brush,point3);
+			brush.Dispose();
+			font.Dispose();
+			g.Dispose();
 
 			// 描画域のサイズを設定
 			pic.SizeMode = PictureBoxSizeMode.AutoSize;
 			// The picture box is sized to the chart, matching the designer's 76x50.
 			pic.ClientSize = new Size(yoko,tate);
+			// 前の画像は差し替えてから解放する
+			Image oldImage = pic.Image;
 			pic.Image = bitmap;
+			if(oldImage != null){
+				oldImage.Dispose();
+			}
 		}
 
 		/// <summary>

@@ -19,11 +19,11 @@ namespace com.velsatro.util.xml
 
 			// xmlファイルをロードする
 			try{
-				// A malformed file is swallowed here, leaving the document empty. The file name is
-				// relative to the current directory.
+				// A malformed file is passed on to the caller. The file name is relative to the
+				// current directory.
 				xmlDoc.Load (fileName);
 			}catch(XmlException){
-
+				throw;
 			}		
 		}
 
