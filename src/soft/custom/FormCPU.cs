@@ -258,10 +258,8 @@ namespace com.velsatro.soft.custom
 		/// チャートの描画
 		/// </summary>
 		private void drawChart(int cpuValue, long mem1Value, int mem2Value){
-			Point point;
-			point = new Point();
-			Point point2;
-			point2 = new Point();
+			Point point = new Point();
+			Point point2 = new Point();
 
 			// 描画幅分のデータだけ表示する
 			if(chartAl.Count >= yoko){
