@@ -18,13 +18,9 @@ namespace com.velsatro.util.xml
 			fileName = app+".exe.config";
 
 			// xmlファイルをロードする
-			try{
-				// A malformed file is passed on to the caller. The file name is relative to the
-				// current directory.
-				xmlDoc.Load (fileName);
-			}catch(XmlException){
-				throw;
-			}		
+			// A malformed file is passed on to the caller. The file name is relative to the
+			// current directory.
+			xmlDoc.Load (fileName);
 		}
 
 		/// <summary>
